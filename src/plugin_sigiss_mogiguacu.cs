@@ -198,7 +198,7 @@ namespace plugins
                 {
                     infnfse.ValoresNfse.ValorLiquidoNfse -= envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.Valores.ValorCofins;
                 }
-                if ((envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.Valores.ValorIssSpecified))
+                if ((envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.Valores.ValorInssSpecified))
                 {
                     infnfse.ValoresNfse.ValorLiquidoNfse -= envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.Valores.ValorInss;
                 }
