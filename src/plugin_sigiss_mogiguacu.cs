@@ -457,6 +457,7 @@ namespace plugins
                 resposta = "<?xml version=\"1.0\"?><ConsultarNfseFaixaResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaNfse><CompNfse><Nfse>" 
                     + dados.xmlNfse
                         .Replace("<?xml version=\"1.0\"?><tcInfNfse xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">", "<InfNfse>")
+                        .Replace("<?xml version=\"1.0\"?><tcInfNfse xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">", "<InfNfse>")
                         .Replace("</tcInfNfse>", "</InfNfse>")
                         .Replace(" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"","")
                     + "</Nfse></CompNfse></ListaNfse></ConsultarNfseFaixaResposta>";
