@@ -77,6 +77,13 @@ namespace tests
             return new string[] { emitida.Groups[1].Value, emitida.Groups[2].Value };
         }
 
+        private static nfsetipos.BeltaroCancelarNfseEnvio CancelamentoDaNota(string numero)
+        {
+            nfsetipos.BeltaroCancelarNfseEnvio cancelamento = Le<nfsetipos.BeltaroCancelarNfseEnvio>("CancelarNfse.xml");
+            cancelamento.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero = numero;
+            return cancelamento;
+        }
+
         [Fact]
         public void Versao_e_URLs()
         {
@@ -155,8 +162,7 @@ namespace tests
         public void CancelarNfse_devolve_o_RetCancelamento_da_nota()
         {
             string[] nota = EmiteNota(Le<nfsetipos.BeltaroEnviarLoteRpsEnvio>("EnviarLoteRps.xml"));
-            nfsetipos.BeltaroCancelarNfseEnvio cancelamento = Le<nfsetipos.BeltaroCancelarNfseEnvio>("CancelarNfse.xml");
-            cancelamento.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero = nota[0];
+            nfsetipos.BeltaroCancelarNfseEnvio cancelamento = CancelamentoDaNota(nota[0]);
             string resposta = "";
             plugin.BeltaroCancelarNfse(cancelamento, url, null, ref resposta);
             Assert.Equal("CancelarNota: nota " + nota[0] + " cancelada", LinhaDoSigiss());
@@ -188,8 +194,7 @@ namespace tests
         public void Segundo_cancelamento_responde_ListaMensagemRetorno()
         {
             string[] nota = EmiteNota(Le<nfsetipos.BeltaroEnviarLoteRpsEnvio>("EnviarLoteRps.xml"));
-            nfsetipos.BeltaroCancelarNfseEnvio cancelamento = Le<nfsetipos.BeltaroCancelarNfseEnvio>("CancelarNfse.xml");
-            cancelamento.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero = nota[0];
+            nfsetipos.BeltaroCancelarNfseEnvio cancelamento = CancelamentoDaNota(nota[0]);
             string resposta = "";
             plugin.BeltaroCancelarNfse(cancelamento, url, null, ref resposta);
             plugin.BeltaroCancelarNfse(cancelamento, url, null, ref resposta);
