@@ -330,7 +330,7 @@ namespace plugins
         {
             nfsecomum.Log.WriteLine("plugin_sigiss_mogiguacu BeltaroConsultarLoteRps " + VERSAO);
 
-            string chave = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item + "." + envio.ConsultarLoteRpsEnvio.Protocolo;
+            string chave = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item + "." + long.Parse(envio.ConsultarLoteRpsEnvio.Protocolo).ToString();
             Dados dados = CarregaDados(chave);
 
             if (!(dados.NumeroNota.Equals("0")))

@@ -109,11 +109,18 @@ namespace tests
         [Fact]
         public void EnviarLoteRpsSincrono_devolve_situacao_4_com_a_nota()
         {
+            nfsetipos.BeltaroEnviarLoteRpsEnvio envio = Le<nfsetipos.BeltaroEnviarLoteRpsEnvio>("EnviarLoteRps.xml");
             string resposta = "";
-            plugin.BeltaroEnviarLoteRpsSincrono(Le<nfsetipos.BeltaroEnviarLoteRpsEnvio>("EnviarLoteRps.xml"), url, null, 3, 1000, ref resposta);
+            plugin.BeltaroEnviarLoteRpsSincrono(envio, url, null, 3, 1000, ref resposta);
             Assert.Matches("^GerarNota: nota 1 emitida", LinhaDoSigiss());
             Assert.Equal("4", Texto(resposta, "Situacao"));
             Assert.Equal("1", Texto(resposta, "Numero"));
+
+            // Numero do lote com zeros a esquerda
+            envio.EnviarLoteRpsEnvio.LoteRps.NumeroLote = "0002";
+            plugin.BeltaroEnviarLoteRpsSincrono(envio, url, null, 3, 1000, ref resposta);
+            Assert.Matches("^GerarNota: nota 2 emitida", LinhaDoSigiss());
+            Assert.Equal("2", Texto(resposta, "Numero"));
         }
 
         [Fact]
