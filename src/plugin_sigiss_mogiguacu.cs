@@ -283,7 +283,7 @@ namespace plugins
             fdados.WriteLine((int)(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.OptanteSimplesNacional));
             fdados.WriteLine((int)(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.IncentivoFiscal));
             if (xmlNfse != null) fdados.WriteLine(xmlNfse); else fdados.WriteLine("");
-            if (consultaLoteRpsResposta != null) fdados.WriteLine(consultaLoteRpsResposta);
+            if (consultaLoteRpsResposta != null) fdados.WriteLine(consultaLoteRpsResposta); else fdados.WriteLine("");
             if (sXmlPrefeitura != null) fdados.WriteLine(sXmlPrefeitura); else fdados.WriteLine("");
             fdados.Close();
         }
