@@ -755,7 +755,7 @@ namespace plugins
                 {
                     nfse_sigiss_mogiguacu.tcEstruturaDescricaoErros Erro = erros[i];
                     string correcao = (Erro.DescricaoProcesso != null && !Erro.DescricaoProcesso.Equals("")) ? Erro.DescricaoProcesso : Erro.DescricaoErro;
-                    consultarLote = consultarLote + "<MensagemRetorno><Codigo>E" + Erro.id + "</Codigo><Mensagem>" + Erro.DescricaoErro + "</Mensagem><Correcao>" + correcao + "</Correcao></MensagemRetorno>";
+                    consultarLote = consultarLote + "<MensagemRetorno><Codigo>E" + Erro.id + "</Codigo><Mensagem>" + System.Security.SecurityElement.Escape(Erro.DescricaoErro) + "</Mensagem><Correcao>" + System.Security.SecurityElement.Escape(correcao) + "</Correcao></MensagemRetorno>";
                 }
 
                 consultarLote = consultarLote + "</ListaMensagemRetorno></ConsultarLoteRpsResposta>";
