@@ -247,45 +247,49 @@ namespace plugins
         {
             Dados dados = new Dados();
 
-            System.IO.StreamReader fdados = new System.IO.StreamReader(@"lotes\" + chave);
-            dados.NumeroRps = fdados.ReadLine();
-            dados.serie = fdados.ReadLine();
-            dados.tipo = fdados.ReadLine();
-            System.Globalization.CultureInfo provider = System.Globalization.CultureInfo.InvariantCulture;
-            dados.EmissaoRps = DateTime.ParseExact(fdados.ReadLine(), "dd/MM/yyyy HH:mm:ss", provider);
-            dados.NumeroNota = fdados.ReadLine();
-            dados.valorNota = fdados.ReadLine();
-            dados.autenticacao = fdados.ReadLine();
-            dados.EmissaoNota = DateTime.ParseExact(fdados.ReadLine(), "dd/MM/yyyy HH:mm:ss", provider);
-            dados.OptanteSimplesNacional = fdados.ReadLine();
-            dados.IncentivoFiscal = fdados.ReadLine();
-            if (!fdados.EndOfStream) dados.xmlNfse = fdados.ReadLine(); else dados.xmlNfse = null;
-            if (!fdados.EndOfStream) dados.xmlConsultarLoteErros = fdados.ReadLine(); else dados.xmlConsultarLoteErros = null;
-            string str;
-            while ((str = fdados.ReadLine()) != null) dados.xmlGravaXmlPrefeitura += str;
-            nfsecomum.Log.WriteLine("dados.xmlGravaXmlPrefeitura:" + dados.xmlGravaXmlPrefeitura);
-            fdados.Close();
+            using (System.IO.StreamReader fdados = new System.IO.StreamReader(@"lotes\" + chave))
+            {
+                dados.NumeroRps = fdados.ReadLine();
+                dados.serie = fdados.ReadLine();
+                dados.tipo = fdados.ReadLine();
+                System.Globalization.CultureInfo provider = System.Globalization.CultureInfo.InvariantCulture;
+                dados.EmissaoRps = DateTime.ParseExact(fdados.ReadLine(), "dd/MM/yyyy HH:mm:ss", provider);
+                dados.NumeroNota = fdados.ReadLine();
+                dados.valorNota = fdados.ReadLine();
+                dados.autenticacao = fdados.ReadLine();
+                dados.EmissaoNota = DateTime.ParseExact(fdados.ReadLine(), "dd/MM/yyyy HH:mm:ss", provider);
+                dados.OptanteSimplesNacional = fdados.ReadLine();
+                dados.IncentivoFiscal = fdados.ReadLine();
+                if (!fdados.EndOfStream) dados.xmlNfse = fdados.ReadLine(); else dados.xmlNfse = null;
+                if (!fdados.EndOfStream) dados.xmlConsultarLoteErros = fdados.ReadLine(); else dados.xmlConsultarLoteErros = null;
+                string str;
+                while ((str = fdados.ReadLine()) != null) dados.xmlGravaXmlPrefeitura += str;
+                nfsecomum.Log.WriteLine("dados.xmlGravaXmlPrefeitura:" + dados.xmlGravaXmlPrefeitura);
+                fdados.Close();
+            }
 
             return dados;
         }
 
         private void GravaDados(string chave, nfsetipos.BeltaroEnviarLoteRpsEnvio envio, nfse_sigiss_mogiguacu.tcRetornoNota respPlugin, string xmlNfse, string consultaLoteRpsResposta, string sXmlPrefeitura)
         {
-            System.IO.StreamWriter fdados = new System.IO.StreamWriter(@"lotes\" + chave);
-            fdados.WriteLine(long.Parse(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero).ToString());
-            fdados.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie);
-            fdados.WriteLine(((int)envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo).ToString());
-            fdados.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("dd/MM/yyyy HH:mm:ss"));
-            fdados.WriteLine(respPlugin.Nota);
-            fdados.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos.ToString());
-            fdados.WriteLine(respPlugin.autenticidade);
-            fdados.WriteLine(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
-            fdados.WriteLine((int)(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.OptanteSimplesNacional));
-            fdados.WriteLine((int)(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.IncentivoFiscal));
-            if (xmlNfse != null) fdados.WriteLine(xmlNfse); else fdados.WriteLine("");
-            if (consultaLoteRpsResposta != null) fdados.WriteLine(consultaLoteRpsResposta); else fdados.WriteLine("");
-            if (sXmlPrefeitura != null) fdados.WriteLine(sXmlPrefeitura); else fdados.WriteLine("");
-            fdados.Close();
+            using (System.IO.StreamWriter fdados = new System.IO.StreamWriter(@"lotes\" + chave))
+            {
+                fdados.WriteLine(long.Parse(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero).ToString());
+                fdados.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie);
+                fdados.WriteLine(((int)envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo).ToString());
+                fdados.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("dd/MM/yyyy HH:mm:ss"));
+                fdados.WriteLine(respPlugin.Nota);
+                fdados.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos.ToString());
+                fdados.WriteLine(respPlugin.autenticidade);
+                fdados.WriteLine(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"));
+                fdados.WriteLine((int)(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.OptanteSimplesNacional));
+                fdados.WriteLine((int)(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.IncentivoFiscal));
+                if (xmlNfse != null) fdados.WriteLine(xmlNfse); else fdados.WriteLine("");
+                if (consultaLoteRpsResposta != null) fdados.WriteLine(consultaLoteRpsResposta); else fdados.WriteLine("");
+                if (sXmlPrefeitura != null) fdados.WriteLine(sXmlPrefeitura); else fdados.WriteLine("");
+                fdados.Close();
+            }
         }
 
         public void BeltaroEnviarLoteRpsSincrono(nfsetipos.BeltaroEnviarLoteRpsEnvio envio
