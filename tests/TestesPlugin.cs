@@ -126,12 +126,22 @@ namespace tests
         [Fact]
         public void ConsultarLoteRps_devolve_a_nota_do_lote()
         {
-            string[] nota = EmiteNota(Le<nfsetipos.BeltaroEnviarLoteRpsEnvio>("EnviarLoteRps.xml"));
-            string resposta = "";
-            plugin.BeltaroConsultarLoteRps(Le<nfsetipos.BeltaroConsultarLoteRpsEnvio>("ConsultarLoteRps.xml"), url, null, ref resposta);
-            Assert.Equal("4", Texto(resposta, "Situacao"));
-            Assert.Equal(nota[0], Texto(resposta, "Numero"));
-            Assert.Equal(nota[1], Texto(resposta, "CodigoVerificacao"));
+            // Numa cultura cujas datas nao usam "/": o arquivo do lote guarda as datas
+            System.Globalization.CultureInfo cultura = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                string[] nota = EmiteNota(Le<nfsetipos.BeltaroEnviarLoteRpsEnvio>("EnviarLoteRps.xml"));
+                string resposta = "";
+                plugin.BeltaroConsultarLoteRps(Le<nfsetipos.BeltaroConsultarLoteRpsEnvio>("ConsultarLoteRps.xml"), url, null, ref resposta);
+                Assert.Equal("4", Texto(resposta, "Situacao"));
+                Assert.Equal(nota[0], Texto(resposta, "Numero"));
+                Assert.Equal(nota[1], Texto(resposta, "CodigoVerificacao"));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = cultura;
+            }
         }
 
         [Fact]
