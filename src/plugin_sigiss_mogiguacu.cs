@@ -285,7 +285,7 @@ namespace plugins
                 fdados.WriteLine(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                 fdados.WriteLine((int)(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.OptanteSimplesNacional));
                 fdados.WriteLine((int)(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.IncentivoFiscal));
-                if (xmlNfse != null) fdados.WriteLine(xmlNfse); else fdados.WriteLine("");
+                if (xmlNfse != null) fdados.WriteLine(xmlNfse.Replace("\r", "&#13;").Replace("\n", "&#10;")); else fdados.WriteLine("");
                 if (consultaLoteRpsResposta != null) fdados.WriteLine(consultaLoteRpsResposta); else fdados.WriteLine("");
                 if (sXmlPrefeitura != null) fdados.WriteLine(sXmlPrefeitura); else fdados.WriteLine("");
                 fdados.Close();

@@ -162,6 +162,8 @@ namespace tests
             nfsetipos.tcValoresDeclaracaoServico valores = envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.Valores;
             valores.ValorIss = 0;
             valores.ValorIssSpecified = false;
+            // Discriminacao em mais de uma linha
+            envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.Discriminacao = "Suporte tecnico\nem informatica";
             string[] nota = EmiteNota(envio);
 
             nfsetipos.BeltaroConsultarNfseEnvio consulta = Le<nfsetipos.BeltaroConsultarNfseEnvio>("ConsultarNfse.xml");
@@ -171,6 +173,7 @@ namespace tests
 
             Assert.Equal(nota[0], Texto(resposta, "Numero"));
             Assert.Equal(nota[1], Texto(resposta, "CodigoVerificacao"));
+            Assert.Equal("Suporte tecnico\nem informatica", Texto(resposta, "Discriminacao"));
             Assert.Equal(valores.ValorServicos - valores.ValorInss - valores.DescontoIncondicionado,
                 decimal.Parse(Texto(resposta, "ValorLiquidoNfse"), System.Globalization.CultureInfo.InvariantCulture));
         }
