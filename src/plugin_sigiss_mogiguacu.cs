@@ -141,7 +141,7 @@ namespace plugins
 
                 chave = envioEnviarLote.LoteRps.CpfCnpj.Item + "." + long.Parse(envioEnviarLote.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero).ToString() + "."
                     + envioEnviarLote.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie + "."
-                    + ((int)envioEnviarLote.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo).ToString();
+                    + envioEnviarLote.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo.ToString();
 
                 //NOTA: grava o arquivo final
                 GravaDados(chave, envio, RetornoNota, null, consultarLote, gsXmlPrefeitura);
@@ -154,7 +154,7 @@ namespace plugins
 
                 chave = envioEnviarLote.LoteRps.CpfCnpj.Item + "." + long.Parse(envioEnviarLote.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero).ToString() + "."
                     + envioEnviarLote.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie + "."
-                    + ((int)envioEnviarLote.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo).ToString();
+                    + envioEnviarLote.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo.ToString();
                 GravaDados(chave, envio, RetornoNota, null, null, gsXmlPrefeitura);
 
                 chave = envioEnviarLote.LoteRps.CpfCnpj.Item + ".nfse" + RetornoNota.Nota.ToString();
@@ -277,14 +277,14 @@ namespace plugins
             {
                 fdados.WriteLine(long.Parse(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero).ToString());
                 fdados.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie);
-                fdados.WriteLine(((int)envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo).ToString());
+                fdados.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Tipo.ToString());
                 fdados.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
                 fdados.WriteLine(respPlugin.Nota);
                 fdados.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos.ToString());
                 fdados.WriteLine(respPlugin.autenticidade);
                 fdados.WriteLine(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
-                fdados.WriteLine((int)(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.OptanteSimplesNacional));
-                fdados.WriteLine((int)(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.IncentivoFiscal));
+                fdados.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.OptanteSimplesNacional);
+                fdados.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.IncentivoFiscal);
                 if (xmlNfse != null) fdados.WriteLine(xmlNfse.Replace("\r", "&#13;").Replace("\n", "&#10;")); else fdados.WriteLine("");
                 if (consultaLoteRpsResposta != null) fdados.WriteLine(consultaLoteRpsResposta); else fdados.WriteLine("");
                 if (sXmlPrefeitura != null) fdados.WriteLine(sXmlPrefeitura); else fdados.WriteLine("");
@@ -323,7 +323,7 @@ namespace plugins
                 // Erro no EnviarLoteRps: Prepara outro retorno
                 nfsetipos.ConsultarLoteRpsResposta CerLote = new nfsetipos.ConsultarLoteRpsResposta();
                 CerLote.Situacao = 3;
-                CerLote.Item = ((object[])respEnvio.Items)[0];
+                CerLote.Item = respEnvio.Items[0];
             }
         }
 
@@ -393,7 +393,7 @@ namespace plugins
 
             string chave = envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item + "." + long.Parse(envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero).ToString() + "."
                 + envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Serie + "."
-                + ((int)envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Tipo).ToString();
+                + envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Tipo.ToString();
             Dados dados = CarregaDados(chave);
 
             if (!(dados.NumeroNota.Equals("0")))
