@@ -182,7 +182,7 @@ namespace plugins
                 infnfse.ValoresNfse.ValorIssSpecified = envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.Valores.ValorIssSpecified;
 
                 // 2019-04-10 ------------------
-                infnfse.ValoresNfse.ValorLiquidoNfse = new decimal(0);
+                infnfse.ValoresNfse.ValorLiquidoNfse = 0m;
                 infnfse.ValoresNfse.ValorLiquidoNfse = envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.Valores.ValorServicos;
                 //informacao se a nota eh tributada
                 if (envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico.IssRetido == 1)
