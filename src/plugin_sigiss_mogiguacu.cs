@@ -611,8 +611,7 @@ namespace plugins
             , System.Security.Cryptography.X509Certificates.X509Certificate2 certificado)
         {
             nfsecomum.Log.WriteLine("plugin_sigiss_mogiguacu BeltaroConsultarNfseRps " + VERSAO);
-            string op = "ConsultarSituacaoLoteRps";
-            return nfsecomum.Rotinas.OperacaoNaoImplementada(op);
+            return nfsecomum.Rotinas.OperacaoNaoImplementada("ConsultarSituacaoLoteRps");
         }
 
         private nfse_sigiss_mogiguacu.tcDescricaoRps ConverteEnviarLoteRpsEnvio(nfsetipos.BeltaroEnviarLoteRpsEnvio orig)
